@@ -1,0 +1,10 @@
+namespace MediaController.Common
+{
+    public enum PlayState
+    {
+        Stopped,
+        Paused,
+        Playing,
+        Transitioning
+    }
+}
