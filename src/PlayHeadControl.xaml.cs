@@ -112,16 +112,16 @@ namespace MediaController
         }
 
         /// <summary>
-        /// Set when the auto-scroll handler is attached and never reset. Only the first non-null
-        /// PlayList seen gets the handler.
+        /// The PlayList that last got the auto-scroll handler. Each new PlayList instance, such as
+        /// the one shuffle swaps in, gets the handler once.
         /// </summary>
-        bool _isHandlerAdded = false;
+        PlayListViewModel _handledPlayList = null;
 
         void vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (_vm != null && e.PropertyName == "PlayList" && !_isHandlerAdded && _vm.PlayList != null)
+            if (_vm != null && e.PropertyName == "PlayList" && _handledPlayList != _vm.PlayList && _vm.PlayList != null)
             {
-                _isHandlerAdded = true; //make sure it is added only once
+                _handledPlayList = _vm.PlayList; //make sure it is added only once per list
                 _vm.PlayList.CollectionChanged += (s, evt) =>
                 {
                     // After any list change, scrolls to the last item; an empty list is skipped.
@@ -201,7 +201,7 @@ namespace MediaController
                 }
 
                 //get correct index for all cases.
-                if (d.CurrentState == PlayState.playstate_Stopped || d.CurrentState == PlayState.playstate_Paused)
+                if (d.CurrentState == PlayState.Stopped || d.CurrentState == PlayState.Paused)
                 {//stopped state - use playindex stored in model
                     shuffleList.Shuffle(d.CurrentIndex);
                 }

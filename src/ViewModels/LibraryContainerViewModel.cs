@@ -240,8 +240,7 @@ namespace MediaController.ViewModels
         BitmapImage img = null;
         /// <summary>
         /// Returns null at first. A read with no image queues a background load, and the bitmap
-        /// arrives later through PropertyChanged("Icon"). Until then every read queues again. If
-        /// the worker has not yet created evtImageUpdate, Set throws and the error is only logged.
+        /// arrives later through PropertyChanged("Icon"). Until then every read queues again.
         /// </summary>
         public BitmapImage Icon
         {
@@ -267,14 +266,12 @@ namespace MediaController.ViewModels
         
         /// <summary>
         /// Runs for the life of the process as a low-priority background thread, so it never keeps
-        /// the app alive. It creates evtImageUpdate itself, so that event is null until this thread
-        /// starts. The outer catch swallows every error so the loop keeps going.
+        /// the app alive. The outer catch swallows every error so the loop keeps going.
         /// </summary>
         static void ImageUpdateProcessingThread()
         {
             Thread.CurrentThread.IsBackground = true;
             Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
-            evtImageUpdate = new AutoResetEvent(false);
             while (true)
             {
                 try
@@ -408,11 +405,12 @@ namespace MediaController.ViewModels
         static AutoResetEvent evtImageLoaded = new AutoResetEvent(true);
 
         /// <summary>
-        /// Runs on first use of the type and starts the single worker thread.
+        /// Runs on first use of the type, creates evtImageUpdate and starts the single worker thread.
         /// </summary>
         static LibraryContainerViewModel()
         {
             NumItems = 0;
+            evtImageUpdate = new AutoResetEvent(false);
             thImageUpdate = new Thread(new ThreadStart(ImageUpdateProcessingThread));
             thImageUpdate.Start();
         }

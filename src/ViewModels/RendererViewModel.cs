@@ -1027,9 +1027,9 @@ namespace MediaController.ViewModels
 			{
 				if (CurrentState == PlayState.Playing)
 				{
-					// While playing, if the seconds component of the position is above 3, Previous
-					// seeks to the start and keeps the same track.
-					if(PlayList[CurrentIndex].CurrentPosition.Position.Seconds > 3)
+					// While playing, if the position is past 3 seconds, Previous seeks to the start
+					// and keeps the same track.
+					if(PlayList[CurrentIndex].CurrentPosition.Position.TotalSeconds > 3)
 					{   
 						SeekToPosition(0);
 						return;
@@ -1516,6 +1516,7 @@ namespace MediaController.ViewModels
 
 		public void SetError(StandardError eCode)
 		{
+			_mainView.SetError(new StandardErrorException(eCode));
 		}
 
 		public void RemoveServerMedia(ServerViewModel svm)

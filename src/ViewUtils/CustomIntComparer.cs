@@ -14,9 +14,7 @@ namespace MediaController.ViewUtils
 
         public int Compare(object x, object y)
         {
-            // The subtraction can overflow and give the wrong sign when the values are far apart,
-            // for example int.MaxValue minus -1.
-            return this.GetValue(x) - this.GetValue(y);
+            return this.GetValue(x).CompareTo(this.GetValue(y));
         }
     }
 }

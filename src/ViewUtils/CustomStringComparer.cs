@@ -14,8 +14,8 @@ namespace MediaController.ViewUtils
 
         public int Compare(object x, object y)
         {
-            // Throws if SetFunc has not been called, or if the function returns null for x.
-            return this.GetValue(x).CompareTo(this.GetValue(y));
+            // Throws if SetFunc has not been called. A null value sorts before any string.
+            return string.Compare(this.GetValue(x), this.GetValue(y));
         }
     }
 }
