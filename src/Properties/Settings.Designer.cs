@@ -12,5 +12,16 @@ namespace MediaController.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public global::System.Collections.Generic.List<global::MediaController.Utils.DeviceConfig> RendererConfigList {
+            get {
+                return ((global::System.Collections.Generic.List<global::MediaController.Utils.DeviceConfig>)(this["RendererConfigList"]));
+            }
+            set {
+                this["RendererConfigList"] = value;
+            }
+        }
     }
 }

@@ -1,0 +1,114 @@
+// Stand-in for the ContentDirectory service of the UPnP AV toolkit COM library, run by the stand-in server.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Xml.Linq;
+
+namespace UPNPAVTOOLKITlib
+{
+    /// <summary>
+    /// Browses the shared folder as DIDL-Lite: sub-folders are containers, media files are items.
+    /// Object ids are paths relative to the shared folder with '/' separators; "0" is the folder itself.
+    /// </summary>
+    public class ContentDirectoryClass
+    {
+        private static readonly XNamespace Didl = "urn:schemas-upnp-org:metadata-1-0/DIDL-Lite/";
+        private static readonly XNamespace Dc = "http://purl.org/dc/elements/1.1/";
+        private static readonly XNamespace UpnpNs = "urn:schemas-upnp-org:metadata-1-0/upnp/";
+        private static readonly Dictionary<string, string> MimeTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { ".wav", "audio/wav" }, { ".mp3", "audio/mpeg" }, { ".wma", "audio/x-ms-wma" }, { ".flac", "audio/flac" },
+            { ".m4a", "audio/mp4" }, { ".ogg", "audio/ogg" }, { ".jpg", "image/jpeg" }, { ".jpeg", "image/jpeg" },
+            { ".png", "image/png" }, { ".gif", "image/gif" }, { ".bmp", "image/bmp" }, { ".avi", "video/x-msvideo" },
+            { ".mp4", "video/mp4" }, { ".wmv", "video/x-ms-wmv" }, { ".mkv", "video/x-matroska" }, { ".mpg", "video/mpeg" }
+        };
+
+        private ServerDevice _device;
+
+        public void Init(IUPnPDevice device)
+        {
+            _device = (ServerDevice)device;
+        }
+
+        public string Browse(string objectId)
+        {
+            if (!Directory.Exists(_device.Folder))
+            {
+                UPnPDeviceFinderClass.OnDeviceRemoved(_device.UniqueDeviceName);
+                throw new COMException("The media server is gone", 501);
+            }
+            string prefix = objectId == "0" ? "" : objectId + "/";
+            string folder = Path.Combine(_device.Folder, prefix.Replace('/', Path.DirectorySeparatorChar));
+            if (!Directory.Exists(folder))
+                throw new COMException("No such object", 701);
+
+            var didl = new XElement(Didl + "DIDL-Lite",
+                new XAttribute(XNamespace.Xmlns + "dc", Dc), new XAttribute(XNamespace.Xmlns + "upnp", UpnpNs));
+            foreach (string dir in Directory.GetDirectories(folder).OrderBy(d => d))
+            {
+                List<string> mimes = Directory.GetFiles(dir).Select(MimeType).Where(m => m != null).ToList();
+                string kind = mimes.Any(m => m.StartsWith("audio/")) ? "album.musicAlbum"
+                    : mimes.Any(m => m.StartsWith("image/")) ? "album.photoAlbum" : "storageFolder";
+                didl.Add(new XElement(Didl + "container",
+                    new XAttribute("id", prefix + Path.GetFileName(dir)), new XAttribute("parentID", objectId),
+                    new XAttribute("childCount", Directory.GetDirectories(dir).Length + mimes.Count),
+                    new XElement(Dc + "title", Path.GetFileName(dir)),
+                    new XElement(UpnpNs + "class", "object.container." + kind)));
+            }
+            foreach (var file in new DirectoryInfo(folder).GetFiles().OrderBy(f => f.Name))
+            {
+                string mime = MimeType(file.FullName);
+                if (mime == null)
+                    continue;
+                string kind = mime.StartsWith("audio/") ? "audioItem.musicTrack" : mime.StartsWith("image/") ? "imageItem.photo" : "videoItem";
+                var res = new XElement(Didl + "res", new Uri(file.FullName).AbsoluteUri,
+                    new XAttribute("protocolInfo", "http-get:*:" + mime + ":*"), new XAttribute("size", file.Length));
+                res.SetAttributeValue("duration", mime == "audio/wav" ? WavDuration(file.FullName) : null);
+                didl.Add(new XElement(Didl + "item",
+                    new XAttribute("id", prefix + file.Name), new XAttribute("parentID", objectId),
+                    new XElement(Dc + "title", Path.GetFileNameWithoutExtension(file.Name)),
+                    new XElement(UpnpNs + "class", "object.item." + kind),
+                    new XElement(UpnpNs + "album", file.Directory.Name),
+                    new XElement(Dc + "date", file.LastWriteTime.ToString("yyyy-MM-dd")), res));
+            }
+            return didl.ToString(SaveOptions.DisableFormatting);
+        }
+
+        private static string MimeType(string file)
+        {
+            MimeTypes.TryGetValue(Path.GetExtension(file), out string mime);
+            return mime;
+        }
+
+        // Walks the RIFF chunks: the byte rate is in "fmt ", the sound is the "data" chunk. Null when not readable.
+        private static string WavDuration(string file)
+        {
+            using (var reader = new BinaryReader(File.OpenRead(file)))
+            {
+                Stream stream = reader.BaseStream;
+                string head = Encoding.ASCII.GetString(reader.ReadBytes(12));
+                if (head.Length < 12 || head.Substring(0, 4) + head.Substring(8) != "RIFFWAVE")
+                    return null;
+                uint byteRate = 0;
+                while (stream.Position + 8 <= stream.Length)
+                {
+                    string id = Encoding.ASCII.GetString(reader.ReadBytes(4));
+                    long size = reader.ReadUInt32();
+                    long next = stream.Position + size + (size & 1);
+                    if (id == "fmt " && size >= 12)
+                    {
+                        reader.ReadBytes(8);
+                        byteRate = reader.ReadUInt32();
+                    }
+                    else if (id == "data" && byteRate > 0)
+                        return Upnp.FormatTime(TimeSpan.FromSeconds((double)size / byteRate));
+                    stream.Position = next;
+                }
+                return null;
+            }
+        }
+    }
+}
