@@ -49,8 +49,8 @@ namespace MediaController.Common
         public string LibraryPath { get; private set; }
 
         /// <summary>
-        /// The server's own path of the object, when its DIDL-Lite names one; the servers met so far
-        /// don't, so this stays null and LibraryPath is shown.
+        /// The server's own path of the object. DIDL-Lite names none, so it stays null and
+        /// LibraryContainerViewModel shows LibraryPath.
         /// </summary>
         public string StoragePath { get; private set; }
 
