@@ -56,12 +56,13 @@ namespace UPNPAVTOOLKITlib
             }
         }
 
+        // With no media present there is nothing to stop: it succeeds and changes nothing.
         public void Stop()
         {
             lock (_device.Sync)
             {
-                RequireMedia();
-                SetState("STOPPED");
+                if (_device.State != "NO_MEDIA_PRESENT")
+                    SetState("STOPPED");
             }
         }
 

@@ -39,7 +39,9 @@ namespace UPNPAVTOOLKITlib
 
     /// <summary>
     /// The media renderer: its transport and rendering state, shared by every service object
-    /// initialised on it. Notifications go out in order on thread-pool threads.
+    /// initialised on it. Notifications go out in order on thread-pool threads, each 0.2 s after the
+    /// change that raised it, as a device's moderated events do (UPnP sends AVTransport's LastChange
+    /// at most each 0.2 s), so they come after the action's answer.
     /// </summary>
     internal sealed class RendererDevice : StandInDevice
     {
@@ -64,11 +66,11 @@ namespace UPNPAVTOOLKITlib
 
         public TimeSpan Position { get { return Offset + Clock.Elapsed; } }
 
-        // Called under Sync; each notification waits for the one before.
+        // Called under Sync; each notification waits 0.2 s from its own change, and for the one before.
         public void Raise(bool transport, string name, string value)
         {
             StateVariableChangedHandler handler = transport ? TransportChanged : RenderingChanged;
-            _events = _events.ContinueWith(_ => handler?.Invoke(name, value), TaskScheduler.Default);
+            _events = Task.WhenAll(_events, Task.Delay(200)).ContinueWith(_ => handler?.Invoke(name, value), TaskScheduler.Default);
         }
     }
 
