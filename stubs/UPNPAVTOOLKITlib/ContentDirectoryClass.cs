@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Xml.Linq;
 
 namespace UPNPAVTOOLKITlib
@@ -66,7 +65,7 @@ namespace UPNPAVTOOLKITlib
                 string kind = mime.StartsWith("audio/") ? "audioItem.musicTrack" : mime.StartsWith("image/") ? "imageItem.photo" : "videoItem";
                 var res = new XElement(Didl + "res", new Uri(file.FullName).AbsoluteUri,
                     new XAttribute("protocolInfo", "http-get:*:" + mime + ":*"), new XAttribute("size", file.Length));
-                res.SetAttributeValue("duration", mime == "audio/wav" ? WavDuration(file.FullName) : null);
+                res.SetAttributeValue("duration", mime.StartsWith("image/") ? null : MediaDuration(file.FullName));
                 didl.Add(new XElement(Didl + "item",
                     new XAttribute("id", prefix + file.Name), new XAttribute("parentID", objectId),
                     new XElement(Dc + "title", Path.GetFileNameWithoutExtension(file.Name)),
@@ -83,30 +82,17 @@ namespace UPNPAVTOOLKITlib
             return mime;
         }
 
-        // Walks the RIFF chunks: the byte rate is in "fmt ", the sound is the "data" chunk. Null when not readable.
-        private static string WavDuration(string file)
+        // The length read by TagLibSharp; null when it can't read the file (its readers throw
+        // CorruptFileException, UnsupportedFormatException or a plain Exception).
+        private static string MediaDuration(string file)
         {
-            using (var reader = new BinaryReader(File.OpenRead(file)))
+            try
             {
-                Stream stream = reader.BaseStream;
-                string head = Encoding.ASCII.GetString(reader.ReadBytes(12));
-                if (head.Length < 12 || head.Substring(0, 4) + head.Substring(8) != "RIFFWAVE")
-                    return null;
-                uint byteRate = 0;
-                while (stream.Position + 8 <= stream.Length)
-                {
-                    string id = Encoding.ASCII.GetString(reader.ReadBytes(4));
-                    long size = reader.ReadUInt32();
-                    long next = stream.Position + size + (size & 1);
-                    if (id == "fmt " && size >= 12)
-                    {
-                        reader.ReadBytes(8);
-                        byteRate = reader.ReadUInt32();
-                    }
-                    else if (id == "data" && byteRate > 0)
-                        return Upnp.FormatTime(TimeSpan.FromSeconds((double)size / byteRate));
-                    stream.Position = next;
-                }
+                using (TagLib.File media = TagLib.File.Create(file))
+                    return Upnp.FormatTime(media.Properties.Duration);
+            }
+            catch (Exception)
+            {
                 return null;
             }
         }
