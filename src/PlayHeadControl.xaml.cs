@@ -218,7 +218,7 @@ namespace MediaController
         }
 
         /// <summary>
-        /// Unshuffles the current list in place, then notifies both PlayList and CurrentTrack.
+        /// Unshuffles the current list in place, then notifies PlayList, CurrentTrack and CurrentIndex.
         /// </summary>
         private void ShuffleToggleButton_Unchecked(object sender, RoutedEventArgs e)
         {
@@ -230,6 +230,7 @@ namespace MediaController
                 d.IsShuffle = false;
                 d.Update("PlayList");
                 d.Update("CurrentTrack");
+                d.Update("CurrentIndex");
                 d.IsShufflingPlayList = false;
             }
         }

@@ -36,11 +36,19 @@ namespace MediaController.ViewModels
         }
 
         /// <summary>
-        /// Restores the order in which the items were added.
+        /// Restores the order in which the items were added. As in Shuffle(-1), the current track
+        /// keeps its place and the other items take the other places; with no current track the
+        /// whole order is restored.
         /// </summary>
         public void UnShuffle()
         {
-            Reorder(this.OrderBy(p => p.ListIndex).ToList());
+            int current = this.ToList().FindIndex(p => p.CurrentTrack);
+            List<PlayListItemViewModel> order = this.Where((p, i) => i != current).OrderBy(p => p.ListIndex).ToList();
+            if (current >= 0)
+            {
+                order.Insert(current, this[current]);
+            }
+            Reorder(order);
         }
 
         /// <summary>
