@@ -11,6 +11,8 @@ namespace UPNPAVTOOLKITlib
     /// <summary>
     /// Browses the shared folder as DIDL-Lite: sub-folders are containers, media files are items.
     /// Object ids are paths relative to the shared folder with '/' separators; "0" is the folder itself.
+    /// A folder's art is its first picture by name, served over HTTP: a container and its audio and
+    /// video items carry it as upnp:albumArtURI, a picture item carries its own file.
     /// </summary>
     public class ContentDirectoryClass
     {
@@ -43,6 +45,8 @@ namespace UPNPAVTOOLKITlib
             string folder = Path.Combine(_device.Folder, prefix.Replace('/', Path.DirectorySeparatorChar));
             if (!Directory.Exists(folder))
                 throw new COMException("No such object", 701);
+            FileServer files = _device.Files.Value;
+            string folderArt = FirstPicture(folder);
 
             var didl = new XElement(Didl + "DIDL-Lite",
                 new XAttribute(XNamespace.Xmlns + "dc", Dc), new XAttribute(XNamespace.Xmlns + "upnp", UpnpNs));
@@ -55,7 +59,8 @@ namespace UPNPAVTOOLKITlib
                     new XAttribute("id", prefix + Path.GetFileName(dir)), new XAttribute("parentID", objectId),
                     new XAttribute("childCount", Directory.GetDirectories(dir).Length + mimes.Count),
                     new XElement(Dc + "title", Path.GetFileName(dir)),
-                    new XElement(UpnpNs + "class", "object.container." + kind)));
+                    new XElement(UpnpNs + "class", "object.container." + kind),
+                    AlbumArt(files, prefix + Path.GetFileName(dir) + "/", FirstPicture(dir))));
             }
             foreach (var file in new DirectoryInfo(folder).GetFiles().OrderBy(f => f.Name))
             {
@@ -71,15 +76,29 @@ namespace UPNPAVTOOLKITlib
                     new XElement(Dc + "title", Path.GetFileNameWithoutExtension(file.Name)),
                     new XElement(UpnpNs + "class", "object.item." + kind),
                     new XElement(UpnpNs + "album", file.Directory.Name),
-                    new XElement(Dc + "date", file.LastWriteTime.ToString("yyyy-MM-dd")), res));
+                    new XElement(Dc + "date", file.LastWriteTime.ToString("yyyy-MM-dd")), res,
+                    AlbumArt(files, prefix, mime.StartsWith("image/") ? file.Name : folderArt)));
             }
             return didl.ToString(SaveOptions.DisableFormatting);
         }
 
-        private static string MimeType(string file)
+        internal static string MimeType(string file)
         {
             MimeTypes.TryGetValue(Path.GetExtension(file), out string mime);
             return mime;
+        }
+
+        // The name of the folder's first picture by name; null when it holds none.
+        private static string FirstPicture(string folder)
+        {
+            return Directory.GetFiles(folder).Where(f => (MimeType(f) ?? "").StartsWith("image/"))
+                .Select(Path.GetFileName).OrderBy(n => n).FirstOrDefault();
+        }
+
+        // upnp:albumArtURI of a picture in the folder with the given id prefix; null for no picture.
+        private static XElement AlbumArt(FileServer files, string prefix, string picture)
+        {
+            return picture == null ? null : new XElement(UpnpNs + "albumArtURI", files.UriOf(prefix + picture));
         }
 
         // The length read by TagLibSharp; null when it can't read the file (its readers throw

@@ -24,7 +24,7 @@ namespace UPNPAVTOOLKITlib
         public string Type { get; }
     }
 
-    // The media server: shares one folder.
+    // The media server: shares one folder, and serves its files over HTTP from the first browse on.
     internal sealed class ServerDevice : StandInDevice
     {
         public ServerDevice(string folder)
@@ -32,9 +32,11 @@ namespace UPNPAVTOOLKITlib
                    "Stand-in media server sharing " + folder, UPnPDeviceFinderClass.MediaServerType)
         {
             Folder = folder;
+            Files = new Lazy<FileServer>(() => new FileServer(folder));
         }
 
         public string Folder { get; }
+        public Lazy<FileServer> Files { get; }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using MediaController.Common;
 using MediaController.MediaRenderer;
@@ -12,10 +13,11 @@ namespace MediaController.Tests
 {
     /// <summary>
     /// Renderer and Server on the toolkit stand-in, sharing a folder made here: Album holds two .wav
-    /// files (3 s and 2 s of silence), Pictures one .jpg.
+    /// files (3 s and 2 s of silence) and a cover .jpg, Pictures one .jpg.
     /// </summary>
     public class UpnpTests : IDisposable
     {
+        private static readonly byte[] Cover = { 0xFF, 0xD8, 0x01, 0x02, 0xFF, 0xD9 };
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "mc-upnp-" + Guid.NewGuid().ToString("N"));
 
         public UpnpTests()
@@ -25,6 +27,7 @@ namespace MediaController.Tests
             WriteWav(Path.Combine(_folder, "Album", "One.wav"), 3);
             WriteWav(Path.Combine(_folder, "Album", "Two.wav"), 2);
             File.WriteAllBytes(Path.Combine(_folder, "Pictures", "Photo.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            File.WriteAllBytes(Path.Combine(_folder, "Album", "Cover.jpg"), Cover);
         }
 
         public void Dispose()
@@ -35,7 +38,7 @@ namespace MediaController.Tests
 
         #region Server
         [Fact]
-        public void TopLevelContainersHaveTheirClassAndAlbumTracksTheirHeaderValues()
+        public void TopLevelContainersHaveTheirClassAndArtAndAlbumTracksTheirHeaderValues()
         {
             var containers = FindServer().GetContainers();
 
@@ -44,8 +47,10 @@ namespace MediaController.Tests
             Assert.True(album.IsContainer && album.IsTopLevel && album.IsMusicAlbum && !album.IsPhotoAlbum);
             Assert.True(pictures.IsContainer && pictures.IsPhotoAlbum && !pictures.IsMusicAlbum);
             Assert.True(pictures.Children.Single().IsPhotoItem);
+            using (var client = new WebClient())
+                Assert.Equal(Cover, client.DownloadData(album.ArtUri));
 
-            var tracks = album.Children.OrderBy(t => t.Title).ToList();
+            var tracks = album.Children.Where(t => !t.IsPhotoItem).OrderBy(t => t.Title).ToList();
             Assert.Equal(new[] { "One", "Two" }, tracks.Select(t => t.Title));
             Assert.All(tracks, t => Assert.True(t.IsMusicItem && !t.IsContainer && !t.IsTopLevel && t.ResourceUri.Length > 0));
             Assert.Equal(new[] { "0:00:03", "0:00:02" }, tracks.Select(t => t.Duration));
