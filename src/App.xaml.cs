@@ -50,21 +50,23 @@ namespace MediaController
         {
             try
             {
-                // MainWindow can be null if the failure happens before the main view is shown; the
-                // resulting exception is caught and logged here.
+                // MainWindow can be null if the failure happens before the main view is shown.
                 MainViewModel mainViewModel = Current.MainWindow.DataContext as MainViewModel;
                 if (mainViewModel != null)
                 {
                     mainViewModel.SetError(e.Exception);
+                    // Marked handled once the main view reports it, so it does not end the
+                    // application.
+                    e.Handled = true;
                 }
             }
             catch(Exception ex)
             {
                 FileLogger.Instance.Log(LogLevel.Critical, ex);
             }
-            // Always marked handled, so an unhandled UI-thread exception is reported but never
-            // ends the application.
-            e.Handled = true;
+            // An exception that could not be reported is logged and ends the application.
+            if (!e.Handled)
+                FileLogger.Instance.Log(LogLevel.Critical, e.Exception);
         }
     }
 }

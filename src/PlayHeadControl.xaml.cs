@@ -100,10 +100,15 @@ namespace MediaController
         }
 
         /// <summary>
-        /// Subscribes to each new RendererViewModel that becomes the DataContext.
+        /// Subscribes to each new RendererViewModel that becomes the DataContext and unsubscribes
+        /// from the previous one.
         /// </summary>
         private void PlayHeadControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (_vm != null)
+            {
+                _vm.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(vm_PropertyChanged);
+            }
             _vm = this.DataContext as RendererViewModel;
             if (_vm != null)
             {
@@ -113,7 +118,7 @@ namespace MediaController
 
         /// <summary>
         /// The PlayList that last got the auto-scroll handler. Each new PlayList instance, such as
-        /// the one shuffle swaps in, gets the handler once.
+        /// the one shuffle swaps in, gets the handler once, and the previous list loses it.
         /// </summary>
         PlayListViewModel _handledPlayList = null;
 
@@ -121,14 +126,20 @@ namespace MediaController
         {
             if (_vm != null && e.PropertyName == "PlayList" && _handledPlayList != _vm.PlayList && _vm.PlayList != null)
             {
-                _handledPlayList = _vm.PlayList; //make sure it is added only once per list
-                _vm.PlayList.CollectionChanged += (s, evt) =>
+                if (_handledPlayList != null)
                 {
-                    // After any list change, scrolls to the last item; an empty list is skipped.
-                    if(PlayListListBox.Items.Count > 0)
-                        PlayListListBox.ScrollIntoView(PlayListListBox.Items[PlayListListBox.Items.Count - 1]);
-                };
+                    _handledPlayList.CollectionChanged -= PlayList_CollectionChanged;
+                }
+                _handledPlayList = _vm.PlayList; //make sure it is added only once per list
+                _vm.PlayList.CollectionChanged += PlayList_CollectionChanged;
             }
+        }
+
+        void PlayList_CollectionChanged(object s, System.Collections.Specialized.NotifyCollectionChangedEventArgs evt)
+        {
+            // After any list change, scrolls to the last item; an empty list is skipped.
+            if(PlayListListBox.Items.Count > 0)
+                PlayListListBox.ScrollIntoView(PlayListListBox.Items[PlayListListBox.Items.Count - 1]);
         }
 
         private void SeekPosition(double value)

@@ -252,7 +252,8 @@ namespace MediaController.ViewModels
                     {
                         img = null;
                         TypedWeakReference<LibraryContainerViewModel> item = new TypedWeakReference<LibraryContainerViewModel>(this);
-                        pendingImageUpdates.Enqueue(item);
+                        lock (pendingImageUpdates)
+                            pendingImageUpdates.Enqueue(item);
                         evtImageUpdate.Set();
                     }
                 }
@@ -302,6 +303,9 @@ namespace MediaController.ViewModels
                                 continue;
 
                             resultItem = element.Target;
+                            // The target can be collected between the IsAlive check and this read.
+                            if (resultItem == null)
+                                continue;
                         }
 
                         // Entries without an art URI are dropped and get no image.
@@ -313,6 +317,7 @@ namespace MediaController.ViewModels
                             // Each load needs its own thread, because the loader pumps a
                             // dispatcher until its download ends.
                             Thread imgLoader = new Thread(new ParameterizedThreadStart(LoadSingleBitmap));
+                            imgLoader.IsBackground = true;
                             imgLoader.Priority = ThreadPriority.Lowest;
                             imgLoader.Start(resultItem);
                         }
@@ -352,12 +357,20 @@ namespace MediaController.ViewModels
                 bmp.DownloadCompleted += lc.OnImageUpdated;
                 bmp.DownloadFailed += lc.OnImageFailed;
                 bmp.EndInit();
-                // Pumps this thread's dispatcher so the download events can fire. Either handler
-                // shuts the pump down, which ends the thread; if neither event fires, the thread
-                // stays blocked here.
-                Dispatcher.Run();
+                // A cached image is ready at once and raises no download event, so it is stored
+                // here. Otherwise this pumps the thread's dispatcher so the download events can
+                // fire; either handler shuts the pump down, which ends the thread.
+                if (!bmp.IsDownloading)
+                    lc.OnImageUpdated(bmp, EventArgs.Empty);
+                else
+                    Dispatcher.Run();
             }
-            catch (Exception) { }
+            catch (Exception exc)
+            {
+                // Releases the next loader as a failed download does.
+                FileLogger.Instance.Log(LogLevel.Error, exc);
+                evtImageLoaded.Set();
+            }
         }
 
         /// <summary>
@@ -395,7 +408,7 @@ namespace MediaController.ViewModels
             _LibraryContainer = libraryContainer;
             // Counts instances created. The count drops only when the finalizer runs, not when the
             // item leaves the UI.
-            NumItems++;
+            Interlocked.Increment(ref NumItems);
         }
 
         static Collection<DispatcherOperation> collectionDispatcherOperation = new Collection<DispatcherOperation>();
@@ -419,7 +432,7 @@ namespace MediaController.ViewModels
 
         ~LibraryContainerViewModel()
         {
-            NumItems--;
+            Interlocked.Decrement(ref NumItems);
         }
 
         /// <summary>

@@ -58,7 +58,8 @@ namespace MediaController.ViewModels
                 {
                     // Reading Name on an item that is not valid queues it for a background detail
                     // refresh, so every binding refresh can queue it again.
-                    pendingLCUpdates.Push(new TypedWeakReference<PlayListItemViewModel>(this));
+                    lock (pendingLCUpdates)
+                        pendingLCUpdates.Push(new TypedWeakReference<PlayListItemViewModel>(this));
                     evtLCUpdate.Set();
                 }
 
@@ -104,10 +105,11 @@ namespace MediaController.ViewModels
             get
             {
                 // The art image is created once per view model and cached; an empty ArtUri falls
-                // back to the shared no-art image.
+                // back to the shared no-art image. A server-relative ArtUri is resolved against the
+                // server's network address.
                 if (img == null)
                     if (!string.IsNullOrEmpty(_PlayListItem.LibraryContainer.ArtUri))
-                        return img = new BitmapImage(new Uri(_PlayListItem.LibraryContainer.ArtUri));
+                        return img = new BitmapImage(new Uri(new Uri(Uri.UriSchemeHttp + "://" + _PlayListItem.LibraryContainer.Server.NetworkInterfaceAddress + "/"), _PlayListItem.LibraryContainer.ArtUri));
                     else
                         return img = DefaultResources.NoArtImg;
                 else
@@ -310,7 +312,8 @@ namespace MediaController.ViewModels
 
         public void UpdateDataItem()
         {
-            pendingLCUpdates.Push(new TypedWeakReference<PlayListItemViewModel>(this));
+            lock (pendingLCUpdates)
+                pendingLCUpdates.Push(new TypedWeakReference<PlayListItemViewModel>(this));
             evtLCUpdate.Set();
         }
 

@@ -928,8 +928,10 @@ namespace MediaController.ViewModels
 							if (Renderer.Play(CurrentTrack.DataItem))
 							{
 								CurrentTrack.CurrentTrack = true;
-								// Slider seeks are routed here only while this track plays. Stop,
-								// Next and Previous detach the handler again.
+								// Slider seeks are routed here while this track plays or is paused.
+								// Stop, Next and Previous detach the handler; it is detached here
+								// first too, so resuming after a pause does not attach it twice.
+								CurrentTrack.CurrentPosition.SeekPosition -= new PlayListItemPositionViewModel.SeekPositionEventHandler(CurrentPosition_SeekPosition);
 								CurrentTrack.CurrentPosition.SeekPosition += new PlayListItemPositionViewModel.SeekPositionEventHandler(CurrentPosition_SeekPosition);
 								CurrentState = PlayState.Playing;
 								OnPropertyChanged("PlayImage");
@@ -978,7 +980,8 @@ namespace MediaController.ViewModels
 		{
 			bool fMute = GetMute();
 			SetMute(!fMute);
-			if (fMute == false)
+			// Unmuting reloads the volume, as the IsMuted setter does.
+			if (fMute)
 			{
 				Volume = Renderer.GetVolume();
 			}
@@ -1526,6 +1529,9 @@ namespace MediaController.ViewModels
 
 		public void RemoveServerMedia(Server server)
 		{
+			// As in OnRemoveItemCommand, the index is moved to the current track's new place.
+			isRemovingPlayListItem = true;
+			PlayListItemViewModel currentTrack = CurrentTrack;
 			List<PlayListItemViewModel> itemsToRemove = new List<PlayListItemViewModel>();
 			foreach (PlayListItemViewModel track in PlayList)
 			{
@@ -1545,6 +1551,7 @@ namespace MediaController.ViewModels
 			{
 				PlayList.Remove(tr);
 			});
+			_currentIndex = PlayList.IndexOf(currentTrack);
 
 			OnPropertyChanged("PlayList");
 			OnPropertyChanged("PlayImage");
@@ -1553,7 +1560,9 @@ namespace MediaController.ViewModels
 			OnPropertyChanged("CurrentTrack");
 			OnPropertyChanged("ViewControls");
 			OnPropertyChanged("PlayerIcons");
+			OnPropertyChanged("CurrentIndex");
 			UpdatePlayerControls();
+			isRemovingPlayListItem = false;
 		}
 
 		public void DisableTrackPositionUpdates(bool status)
@@ -1689,6 +1698,7 @@ namespace MediaController.ViewModels
 						_timer.Dispose();
 						_timer = null;
 					}
+					_renderer.StateChanged -= new StateChangedDelegate(Renderer_StateChanged);
 				}
 			}
 			// The instance is marked disposed on both paths. The finalizer path leaves the timer
