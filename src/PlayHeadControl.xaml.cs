@@ -144,14 +144,14 @@ namespace MediaController
 
         private void SeekPosition(double value)
         {
-            var d = this.DataContext as RendererViewModel;
-            if (d != null)
+            var viewModel = this.DataContext as RendererViewModel;
+            if (viewModel != null)
             {
                 // Rounds up to a whole unit, e.g. 12.3 becomes 13. Position updates resume only
                 // after the change is applied.
-                d.CurrentTrack.CurrentPosition.PositionView = Math.Ceiling(value);
-                d.CurrentTrack.CurrentPosition.ApplyPositionChange();
-                d.DisableTrackPositionUpdates(false);
+                viewModel.CurrentTrack.CurrentPosition.PositionView = Math.Ceiling(value);
+                viewModel.CurrentTrack.CurrentPosition.ApplyPositionChange();
+                viewModel.DisableTrackPositionUpdates(false);
             }
         }
 
@@ -166,10 +166,10 @@ namespace MediaController
         /// </summary>
         private void playhead_slider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var d = this.DataContext as RendererViewModel;
-            if (d != null)
+            var viewModel = this.DataContext as RendererViewModel;
+            if (viewModel != null)
             {
-                d.DisableTrackPositionUpdates(true);
+                viewModel.DisableTrackPositionUpdates(true);
             }
         }
 
@@ -178,19 +178,19 @@ namespace MediaController
         /// </summary>
         private void Slider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var d = this.DataContext as RendererViewModel;
-            if (d != null)
+            var viewModel = this.DataContext as RendererViewModel;
+            if (viewModel != null)
             {
-                d.DisableVolumePositionUpdates(true);
+                viewModel.DisableVolumePositionUpdates(true);
             }
         }
 
         private void Slider_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            var d = this.DataContext as RendererViewModel;
-            if (d != null)
+            var viewModel = this.DataContext as RendererViewModel;
+            if (viewModel != null)
             {
-                d.DisableVolumePositionUpdates(false);
+                viewModel.DisableVolumePositionUpdates(false);
             }
         }
 
@@ -201,30 +201,30 @@ namespace MediaController
         /// </summary>
         private void ShuffleToggleButton_Checked(object sender, RoutedEventArgs e)
         {
-            var d = this.DataContext as RendererViewModel;
-            if (d != null)
+            var viewModel = this.DataContext as RendererViewModel;
+            if (viewModel != null)
             {
-                d.IsShufflingPlayList = true;
+                viewModel.IsShufflingPlayList = true;
                 PlayListViewModel shuffleList = new PlayListViewModel();
-                foreach (var item in d.PlayList)
+                foreach (var item in viewModel.PlayList)
                 {
                     shuffleList.Add(item);
                 }
 
                 //get correct index for all cases.
-                if (d.CurrentState == PlayState.Stopped || d.CurrentState == PlayState.Paused)
+                if (viewModel.CurrentState == PlayState.Stopped || viewModel.CurrentState == PlayState.Paused)
                 {//stopped state - use playindex stored in model
-                    shuffleList.Shuffle(d.CurrentIndex);
+                    shuffleList.Shuffle(viewModel.CurrentIndex);
                 }
                 else
                 {//playing - use currentTrack index
                     shuffleList.Shuffle(-1);
-                    d.CurrentIndex = 0;
+                    viewModel.CurrentIndex = 0;
                 }
-                d.IsShuffle = true;
-                d.PlayList = shuffleList;
-                d.Update("PlayList");
-                d.IsShufflingPlayList = false;
+                viewModel.IsShuffle = true;
+                viewModel.PlayList = shuffleList;
+                viewModel.Update("PlayList");
+                viewModel.IsShufflingPlayList = false;
             }
         }
 
@@ -233,16 +233,16 @@ namespace MediaController
         /// </summary>
         private void ShuffleToggleButton_Unchecked(object sender, RoutedEventArgs e)
         {
-            var d = this.DataContext as RendererViewModel;
-            if (d != null)
+            var viewModel = this.DataContext as RendererViewModel;
+            if (viewModel != null)
             {
-                d.IsShufflingPlayList = true;
-                d.PlayList.UnShuffle();
-                d.IsShuffle = false;
-                d.Update("PlayList");
-                d.Update("CurrentTrack");
-                d.Update("CurrentIndex");
-                d.IsShufflingPlayList = false;
+                viewModel.IsShufflingPlayList = true;
+                viewModel.PlayList.UnShuffle();
+                viewModel.IsShuffle = false;
+                viewModel.Update("PlayList");
+                viewModel.Update("CurrentTrack");
+                viewModel.Update("CurrentIndex");
+                viewModel.IsShufflingPlayList = false;
             }
         }
     }

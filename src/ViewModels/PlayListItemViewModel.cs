@@ -222,13 +222,13 @@ namespace MediaController.ViewModels
                         {
                             if (pendingImageUpdates.Count == 0)
                                 break;
-                            TypedWeakReference<PlayListItemViewModel> tmp = pendingImageUpdates.Pop();
+                            TypedWeakReference<PlayListItemViewModel> reference = pendingImageUpdates.Pop();
                             // This continue restarts the inner loop, so each dead reference is
                             // dropped and the next entry is popped.
-                            if (!tmp.IsAlive)
+                            if (!reference.IsAlive)
                                 continue;
 
-                            pl = tmp.Target;
+                            pl = reference.Target;
                         }
 
                         // The content directory is created again only when the server device
@@ -287,11 +287,11 @@ namespace MediaController.ViewModels
                         {
                             if (pendingLCUpdates.Count == 0)
                                 break;
-                            TypedWeakReference<PlayListItemViewModel> tmp = pendingLCUpdates.Pop();
-                            if (!tmp.IsAlive)
+                            TypedWeakReference<PlayListItemViewModel> reference = pendingLCUpdates.Pop();
+                            if (!reference.IsAlive)
                                 continue;
 
-                            PlayListItemViewModel pl = tmp.Target;
+                            PlayListItemViewModel pl = reference.Target;
                         }
                     }
                 }

@@ -28,11 +28,11 @@ namespace MediaController.ViewModels
         /// while it is set, so index changes before the user ever pressed Play do not start
         /// playback.
         /// </summary>
-        private bool my_isfirstplay_flag = false;
+        private bool _hasStartedPlaying = false;
 
         #region Private Fields
         private bool disposed = false;
-		private MainViewModel _mainView;
+		private MainViewModel _mainViewModel;
 		private bool _canDoVolume = true;
 		private bool _canDoMute = true;
 		private Timer _timer;
@@ -505,9 +505,9 @@ namespace MediaController.ViewModels
 		#endregion
 
 		#region Constructor
-		public RendererViewModel(MainViewModel mainView, Renderer renderer)
+		public RendererViewModel(MainViewModel mainViewModel, Renderer renderer)
 		{
-			this._mainView = mainView;
+			this._mainViewModel = mainViewModel;
 			this._renderer = renderer;
 
 			IsShufflingPlayList = false;
@@ -768,7 +768,7 @@ namespace MediaController.ViewModels
 
 		protected void OnClearPlayListCommand()
 		{
-            my_isfirstplay_flag = false;
+            _hasStartedPlaying = false;
 
 			// The renderer is told to stop only when something is playing or paused. A failed stop
 			// still lets the playlist be cleared.
@@ -891,7 +891,7 @@ namespace MediaController.ViewModels
 				}
 				else if (CurrentState == PlayState.Stopped || CurrentState == PlayState.Paused)
 				{
-                    my_isfirstplay_flag = true;
+                    _hasStartedPlaying = true;
                     if (CurrentTrack.IsPictureTrack)
 					{
 						if (_slideshowHelper == null)
@@ -1094,7 +1094,7 @@ namespace MediaController.ViewModels
             // change that queued it.
             Application.Current.Dispatcher.BeginInvoke((ThreadStart)delegate()
 			{
-                if(my_isfirstplay_flag)
+                if(_hasStartedPlaying)
 				    OnPlay();
 			}, System.Windows.Threading.DispatcherPriority.Background,null);
 		}
@@ -1199,9 +1199,9 @@ namespace MediaController.ViewModels
 				return;
 			}
 
-			System.TimeSpan postionTimeSpan = GetPositionFromDouble(position);
+			System.TimeSpan positionTimeSpan = GetPositionFromDouble(position);
 
-			if (!Renderer.Seek(CurrentTrack.DataItem, postionTimeSpan))
+			if (!Renderer.Seek(CurrentTrack.DataItem, positionTimeSpan))
 			{
 				// A failed seek to position 0 is not reported.
 				if (position > 0)
@@ -1218,8 +1218,8 @@ namespace MediaController.ViewModels
 		private System.TimeSpan GetPositionFromDouble(double position)
 		{
 			double duration = CurrentTrack.CurrentPosition.Duration.TotalSeconds / 100;
-			System.TimeSpan postionTimeSpan = System.TimeSpan.FromSeconds(duration * position);
-			return postionTimeSpan;
+			System.TimeSpan positionTimeSpan = System.TimeSpan.FromSeconds(duration * position);
+			return positionTimeSpan;
 		}
 
 		private delegate void TrackUpdatePositionDelegate(object state);
@@ -1519,7 +1519,7 @@ namespace MediaController.ViewModels
 
 		public void SetError(StandardError eCode)
 		{
-			_mainView.SetError(new StandardErrorException(eCode));
+			_mainViewModel.SetError(new StandardErrorException(eCode));
 		}
 
 		public void RemoveServerMedia(ServerViewModel svm)
