@@ -67,7 +67,7 @@ namespace MediaController
             {
                 _volumePanelTimer.Dispose();
             }
-            _volumePanelTimer = new Timer(onTimer, null, TimeSpan.FromSeconds(2), TimeSpan.FromMilliseconds(-1));
+            _volumePanelTimer = new Timer(onTimer, null, TimeSpan.FromSeconds(2), Timeout.InfiniteTimeSpan);
         }
 
         void win_PreviewMouseUp(object sender, MouseButtonEventArgs e)

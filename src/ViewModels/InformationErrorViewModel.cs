@@ -67,12 +67,12 @@ namespace MediaController.ViewModels
                 _ExceptionMessage = message;
                 OnPropertyChanged("Message");
                 ErrorVisible = Visibility.Visible;
-                // One-shot timer: due after 5 s, and a period of -1 ms disables repeats. The
+                // One-shot timer: due after 5 s, and an infinite period disables repeats. The
                 // callback runs on a thread-pool thread, not the UI thread.
                 _displayTimeout = new Timer((state) =>
                 {
                     ErrorVisible = Visibility.Hidden;
-                }, null, new TimeSpan(0, 0, 0, 5), TimeSpan.FromMilliseconds(-1));
+                }, null, new TimeSpan(0, 0, 0, 5), Timeout.InfiniteTimeSpan);
             }
         }
 
@@ -110,7 +110,7 @@ namespace MediaController.ViewModels
                     if (_displayTimeout != null)
                     {
                         // Cancels a pending callback before the timer is released.
-                        _displayTimeout.Change(-1, -1);
+                        _displayTimeout.Change(Timeout.Infinite, Timeout.Infinite);
                         _displayTimeout.Dispose();
                         _displayTimeout = null;
                     }

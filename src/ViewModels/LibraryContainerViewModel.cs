@@ -76,7 +76,7 @@ namespace MediaController.ViewModels
         {
             get
             {
-                if (_LibraryContainer == null) return new TimeSpan(0, 0, 0);
+                if (_LibraryContainer == null) return TimeSpan.Zero;
                 return Helper.GetTimeSpan(_LibraryContainer.Duration);
             }
         }

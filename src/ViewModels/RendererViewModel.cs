@@ -588,7 +588,7 @@ namespace MediaController.ViewModels
 							// A stopped track shows position zero.
 							if (CurrentTrack != null && CurrentState == PlayState.Stopped)
 							{
-								CurrentTrack.CurrentPosition.Position = new System.TimeSpan(0);
+								CurrentTrack.CurrentPosition.Position = System.TimeSpan.Zero;
 							}
 
 							OnPropertyChanged("CanPlay");
