@@ -250,7 +250,6 @@ namespace MediaController.ViewModels
                 {
                     if (_LibraryContainer != null && img == null)
                     {
-                        img = null;
                         TypedWeakReference<LibraryContainerViewModel> item = new TypedWeakReference<LibraryContainerViewModel>(this);
                         lock (pendingImageUpdates)
                             pendingImageUpdates.Enqueue(item);

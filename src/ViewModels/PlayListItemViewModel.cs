@@ -216,7 +216,6 @@ namespace MediaController.ViewModels
                             continue;
                     while (true)
                     {
-                        Action a = null;
                         PlayListItemViewModel pl;
                         lock (pendingImageUpdates)
                         {
@@ -235,14 +234,11 @@ namespace MediaController.ViewModels
                         // changes between consecutive items, and it is created on the UI thread.
                         if (currentDevice != pl.DataItem.LibraryContainer.Server.InternalDevice)
                         {
-                            if (a == null)
-                                a = new Action(() =>
-                                {
-                                    dir = new UPNPAVTOOLKITlib.ContentDirectoryClass();
-                                    dir.Init(pl.DataItem.LibraryContainer.Server.InternalDevice);
-                                });
-
-                            Application.Current.Dispatcher.Invoke(a);
+                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                            {
+                                dir = new UPNPAVTOOLKITlib.ContentDirectoryClass();
+                                dir.Init(pl.DataItem.LibraryContainer.Server.InternalDevice);
+                            }));
                             currentDevice = pl.DataItem.LibraryContainer.Server.InternalDevice;
                         }
 

@@ -1218,8 +1218,7 @@ namespace MediaController.ViewModels
 		private System.TimeSpan GetPositionFromDouble(double position)
 		{
 			double duration = CurrentTrack.CurrentPosition.Duration.TotalSeconds / 100;
-			System.TimeSpan positionTimeSpan = System.TimeSpan.FromSeconds(duration * position);
-			return positionTimeSpan;
+			return System.TimeSpan.FromSeconds(duration * position);
 		}
 
 		private delegate void TrackUpdatePositionDelegate(object state);
